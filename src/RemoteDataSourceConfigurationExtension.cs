@@ -1,0 +1,69 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CALLATIA.DataTransfer
+{
+    /// <summary>
+    /// All public methods in this static extension type can be used to add remote data source registration and configuration to the service injection container.
+    /// </summary>
+    public static class RemoteDataSourceConfigurationExtension
+    {
+        /// <summary>
+        /// Adds the supplied remote data sources to the remote data source registry in the service injection container.
+        /// </summary>
+        public static IServiceCollection AddRemoteDataSourcesToRegistry(this IServiceCollection serviceCollection, IEnumerable<RemoteDataSource> dataSources)
+        {
+            // An empty or null list registers nothing, so no registry singleton is added.
+            if (dataSources is null || !dataSources.Any()) {
+                return serviceCollection;
+            }
+            // Builds a temporary provider only to find a registry already registered; services it
+            // creates are disposed with the scope.
+            using (IServiceScope serviceCollectionScope = serviceCollection.BuildServiceProvider().CreateScope()) {
+                // When no registry exists yet, the default key is the first source marked
+                // IsDefault, otherwise the first source.
+                IRemoteDataSourceRegistry<RemoteDataSource> dataSourcesRegistry = serviceCollectionScope.ServiceProvider.GetService<IRemoteDataSourceRegistry<RemoteDataSource>>() ?? new RemoteDataSourceRegistry<RemoteDataSource>(defaultDataSourceKey: (dataSources.FirstOrDefault(x => x.IsDefault) ?? dataSources.First())?.Key);
+                foreach (RemoteDataSource dataSource in dataSources) {
+                    // TryAdd keeps the first source for a key and silently ignores later
+                    // duplicates, compared without case.
+                    dataSourcesRegistry.TryAdd(dataSource.Key, dataSource);
+                }
+                // TryAddSingleton does nothing if a registry is already registered; that instance
+                // was filled in place above.
+                serviceCollection.TryAddSingleton(dataSourcesRegistry);
+            }
+            return serviceCollection;
+        }
+
+        /// <summary>
+        /// Adds the supplied remote data source configuration items to the remote data source registry in the service injection container.
+        /// </summary>
+        public static IServiceCollection AddRemoteDataSourcesToRegistry(this IServiceCollection serviceCollection, IEnumerable<RemoteDataSourcesConfigurationItem> dataSourceConfigurationItems)
+        {
+            if (dataSourceConfigurationItems is null || !dataSourceConfigurationItems.Any())
+            {
+                return serviceCollection;
+            }
+            using (IServiceScope serviceCollectionScope = serviceCollection.BuildServiceProvider().CreateScope()) {
+                // The default key is chosen from the items in the same way as in the overload
+                // above.
+                IRemoteDataSourceRegistry<RemoteDataSource> dataSourcesRegistry = serviceCollectionScope.ServiceProvider.GetService<IRemoteDataSourceRegistry<RemoteDataSource>>() ?? new RemoteDataSourceRegistry<RemoteDataSource>(defaultDataSourceKey: (dataSourceConfigurationItems.FirstOrDefault(x => x.IsDefault) ?? dataSourceConfigurationItems.First())?.Key);
+                foreach (RemoteDataSourcesConfigurationItem dataSourceConfigurationItem in dataSourceConfigurationItems) {
+#pragma warning disable IDE0022
+                    // Sets the item's Authentication property so that the item stored below
+                    // carries its authentication.
+                    dataSourceConfigurationItem.GenerateRemoteDataSourceAuthentication();
+#pragma warning restore IDE0022
+                    // The built RemoteDataSource is discarded; only the configuration item itself
+                    // is stored, so its DataAccessParams and UrlSubstitutionParams stay as bound.
+                    _ = new RemoteDataSource(dataSourceConfigurationItem);
+                    dataSourcesRegistry.TryAdd(dataSourceConfigurationItem.Key, dataSourceConfigurationItem);
+                }
+                serviceCollection.TryAddSingleton(dataSourcesRegistry);
+            }
+            return serviceCollection;
+        }
+    }
+}
