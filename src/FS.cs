@@ -74,6 +74,35 @@ public class FS : IFileTransfer
 		return Task.FromResult(true);
 	}
 
+	public async Task<bool> TransferFileAsync(IConnectionParams cp, CopyDirection copyDirection, string remoteBaseDir, IList<IFileTransferFileProperties> distributionFileList, int nodeSyncDelay)
+	{
+		bool copyTaskSuccess = true;
+		foreach (var fileInfo in distributionFileList)
+		{
+			try
+			{
+				string targetPath = VerifyDirectoryExists(remoteBaseDir, fileInfo.FileLocationRemote);
+				if (copyDirection == CopyDirection.PUT)
+				{
+					Directory.CreateDirectory(Path.GetDirectoryName(targetPath)!);
+					File.Copy(fileInfo.FileLocationLocal, targetPath, true);
+				}
+				else if (copyDirection == CopyDirection.GET)
+				{
+					File.Copy(targetPath, fileInfo.FileLocationLocal, true);
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Error(ex, "Error in {Class}::{Method}: {ExMesg}", System.Reflection.MethodBase.GetCurrentMethod()?.DeclaringType?.Name, System.Reflection.MethodBase.GetCurrentMethod()?.Name, ex.Message);
+				copyTaskSuccess = false;
+			}
+		}
+
+		await Task.Delay(nodeSyncDelay);
+		return copyTaskSuccess;
+	}
+
 	public string VerifyDirectoryExists(string baseDir, string targetDirRel)
 	{
 		// Joins with '/' and collapses repeated slashes, e.g. "/data/" and "/in//x/" give

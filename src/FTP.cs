@@ -180,7 +180,7 @@ namespace CALLATIA.DataTransfer
                     var success = await Client.UploadFileAsync(
                         fileInfo?.FileLocationLocal,
                         fileInfo?.FileLocationRemote,
-                        FtpRemoteExists.Resume
+                        FtpRemoteExists.Append
                     );
                     copyTaskSuccess &= success == FtpStatus.Success;
                 }
@@ -193,7 +193,7 @@ namespace CALLATIA.DataTransfer
         public async Task<bool> GetFileStreamAsync(IConnectionParams cp, string directory, string fileName, MemoryStream ms)
         {
             await TryToConnectIfDisconnected();
-            var success = await Client.DownloadStreamAsync(ms, fileName);
+            var success = await Client.DownloadAsync(ms, fileName);
             return success;
         }
 

@@ -5,10 +5,10 @@ using System.Threading.Tasks;
 
 namespace CALLATIA.DataTransfer
 {
-    public class LocalFileTransfer : IFileTransfer
+    public class LocalFileTransfer : FS, IFileTransfer
     {
 
-           public LocalFileTransfer(IConnectionParams cp)
+           public LocalFileTransfer(IConnectionParams cp) : base(cp)
         {
             
         }

@@ -1,0 +1,8 @@
+using System;
+
+namespace CALLATIA.DataTransfer
+{
+    public interface IRemoteFileTransfer : IFileTransfer, IDisposable
+    {
+    }
+}
