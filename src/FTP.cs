@@ -130,7 +130,7 @@ namespace CALLATIA.DataTransfer
             await TryToConnectIfDisconnected();
             foreach (var fileInfo in distributionFileList)
             {
-                var localFileName = new FileInfo(fileInfo?.FileLocationLocal ?? "")?.Name ?? "";
+                var localFileName = fileInfo?.FileLocationLocal ?? "";
                 if (copyDirection == CopyDirection.GET)
                 {
                     foreach (var remoteFileName in fileInfo.FileLocationRemote.Split(','))
@@ -168,14 +168,11 @@ namespace CALLATIA.DataTransfer
                     var sanitizedRemoteBaseDir = ("/" + remoteBaseDir?.Trim('/')?.Trim()).Trim().Trim('/');
                     var ftpTargetDir = sanitizedRemoteBaseDir == "/" ? "." : sanitizedRemoteBaseDir;
                     Log.Debug("ftp:put directory = " + ftpTargetDir);
-                    if (!Client.DirectoryExists(ftpTargetDir))
+                    if (!Client.DirectoryExists("/" + ftpTargetDir))
                     {
-                        await Client.CreateDirectoryAsync(ftpTargetDir);
+                        await Client.CreateDirectoryAsync("/" + ftpTargetDir);
                     }
-                    else
-                    {
-                        Client.SetWorkingDirectory("/" + ftpTargetDir);
-                    }
+                    Client.SetWorkingDirectory("/" + ftpTargetDir);
 
                     var success = await Client.UploadFileAsync(
                         fileInfo?.FileLocationLocal,
@@ -193,7 +190,7 @@ namespace CALLATIA.DataTransfer
         public async Task<bool> GetFileStreamAsync(IConnectionParams cp, string directory, string fileName, MemoryStream ms)
         {
             await TryToConnectIfDisconnected();
-            var success = await Client.DownloadAsync(ms, fileName);
+            var success = await Client.DownloadAsync(ms, Utils.UrlPathCombine(new[] { directory, fileName }));
             return success;
         }
 

@@ -137,12 +137,12 @@ namespace CALLATIA.DataTransfer
                 switch (commandInfo.Type)
                 {
                     case CommandType.Create:
-                        SanitizeCommandInfo(commandInfo);
+                        SanitizeCommandInfo(ref commandInfo);
                         CreateDirectoryIfNotExists(commandInfo.BaseDir, commandInfo.TargetDir);
                         break;
                     case CommandType.Rename:
                     case CommandType.Move:
-                        SanitizeCommandInfo(commandInfo);
+                        SanitizeCommandInfo(ref commandInfo);
                         CreateDirectoryIfNotExists(commandInfo.BaseDir, commandInfo.TargetDir);
                         var oldPath = string.Join("/", new[]
                             {
@@ -189,7 +189,7 @@ namespace CALLATIA.DataTransfer
             return true;
         }
 
-        private void SanitizeCommandInfo(CommandInfo commandInfo)
+        private void SanitizeCommandInfo(ref CommandInfo commandInfo)
         {
             if (string.IsNullOrEmpty(commandInfo.BaseDir) && string.IsNullOrEmpty(commandInfo.TargetDir))
             {
@@ -259,12 +259,10 @@ namespace CALLATIA.DataTransfer
             TryToConnectIfDisconnected();
             foreach (var fileInfo in distributionFileList)
             {
-                var localFileName = new FileInfo(fileInfo?.FileLocationLocal)?.Name;
                 if (copyDirection == CopyDirection.GET)
                 {
                     #region Get file from remote host (source of truth)
-                    var localFilePath = Client.GetType().GetMethod("NormalizePath", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(Client, new object[] { fileInfo?.FileLocationLocal });
+                    var localFilePath = fileInfo?.FileLocationLocal;
 
                     var remoteFileName = fileInfo?.FileLocationRemote;
                     var fileSpec = Client.ListDirectory(".")?.FirstOrDefault(x => x.Name.Equals(remoteFileName));
@@ -297,7 +295,7 @@ namespace CALLATIA.DataTransfer
                 {
                     #region Send file to remote host
                     Log.Debug("Uploading file to {File}", fileInfo.FileLocationRemote);
-                    using (var fileStream = File.OpenRead(localFileName))
+                    using (var fileStream = File.OpenRead(fileInfo.FileLocationLocal))
                     {
                         var remoteFileLocation = (fileInfo.FileLocationRemote.StartsWith("/") ? "" : "/") + fileInfo.FileLocationRemote;
                         var allDirs = remoteFileLocation.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
@@ -340,7 +338,7 @@ namespace CALLATIA.DataTransfer
                 if (dirs != null && dirs.Length < 10)
                 {
                     var sbPath = new StringBuilder(baseDir);
-                    Client.ChangeDirectory(baseDir);
+                    Client.ChangeDirectory(string.IsNullOrEmpty(baseDir) ? "/" : baseDir);
                     foreach (var directory in dirs)
                     {
                         sbPath.Append($"/{directory}");
