@@ -52,14 +52,13 @@ namespace CALLATIA.DataTransfer
                 IRemoteDataSourceRegistry<RemoteDataSource> dataSourcesRegistry = serviceCollectionScope.ServiceProvider.GetService<IRemoteDataSourceRegistry<RemoteDataSource>>() ?? new RemoteDataSourceRegistry<RemoteDataSource>(defaultDataSourceKey: (dataSourceConfigurationItems.FirstOrDefault(x => x.IsDefault) ?? dataSourceConfigurationItems.First())?.Key);
                 foreach (RemoteDataSourcesConfigurationItem dataSourceConfigurationItem in dataSourceConfigurationItems) {
 #pragma warning disable IDE0022
-                    // Sets the item's Authentication property so that the item stored below
-                    // carries its authentication.
+                    // Sets the item's Authentication property; the RemoteDataSource built from the
+                    // item below carries the same authentication.
                     dataSourceConfigurationItem.GenerateRemoteDataSourceAuthentication();
 #pragma warning restore IDE0022
-                    // The built RemoteDataSource is discarded; only the configuration item itself
-                    // is stored, so its DataAccessParams and UrlSubstitutionParams stay as bound.
-                    _ = new RemoteDataSource(dataSourceConfigurationItem);
-                    dataSourcesRegistry.TryAdd(dataSourceConfigurationItem.Key, dataSourceConfigurationItem);
+                    // The RemoteDataSource built from the item is stored, with its query strings
+                    // parsed into DataAccessParams and UrlSubstitutionParams.
+                    dataSourcesRegistry.TryAdd(dataSourceConfigurationItem.Key, new RemoteDataSource(dataSourceConfigurationItem));
                 }
                 serviceCollection.TryAddSingleton(dataSourcesRegistry);
             }
