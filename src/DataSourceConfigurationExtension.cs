@@ -41,8 +41,9 @@ namespace CALLATIA.DataTransfer
                     registry.TryAdd(ds.Key, ds);
                 }
 
-                // TryAdd leaves any earlier registration of this interface in place.
-                serviceCollection.TryAddSingleton<IRemoteDataSourceRegistry<RemoteDataSource>>(registry);
+                // Replace registers this instance, which holds the sources, also in place of a
+                // registry registered by type or factory, whose instance above was a temporary one.
+                serviceCollection.Replace(ServiceDescriptor.Singleton<IRemoteDataSourceRegistry<RemoteDataSource>>(registry));
             }
 
             return serviceCollection;

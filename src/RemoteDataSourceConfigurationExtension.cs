@@ -30,9 +30,9 @@ namespace CALLATIA.DataTransfer
                     // duplicates, compared without case.
                     dataSourcesRegistry.TryAdd(dataSource.Key, dataSource);
                 }
-                // TryAddSingleton does nothing if a registry is already registered; that instance
-                // was filled in place above.
-                serviceCollection.TryAddSingleton(dataSourcesRegistry);
+                // Replace registers the filled instance, also in place of a registry registered by
+                // type or factory, whose instance above came from the temporary provider.
+                serviceCollection.Replace(ServiceDescriptor.Singleton(dataSourcesRegistry));
             }
             return serviceCollection;
         }
@@ -60,7 +60,7 @@ namespace CALLATIA.DataTransfer
                     // parsed into DataAccessParams and UrlSubstitutionParams.
                     dataSourcesRegistry.TryAdd(dataSourceConfigurationItem.Key, new RemoteDataSource(dataSourceConfigurationItem));
                 }
-                serviceCollection.TryAddSingleton(dataSourcesRegistry);
+                serviceCollection.Replace(ServiceDescriptor.Singleton(dataSourcesRegistry));
             }
             return serviceCollection;
         }

@@ -69,6 +69,10 @@ public class DataSourceRegistrationTests
 		var unmarked = new ServiceCollection();
 		register(unmarked, new[] { first });
 		Assert.Equal("first", unmarked.BuildServiceProvider().GetRequiredService<IRemoteDataSourceRegistry<RemoteDataSource>>().DefaultDataSourceKey);
+
+		var byType = new ServiceCollection().AddSingleton<IRemoteDataSourceRegistry<RemoteDataSource>, RemoteDataSourceRegistry<RemoteDataSource>>();
+		register(byType, new[] { first });
+		Assert.True(byType.BuildServiceProvider().GetRequiredService<IRemoteDataSourceRegistry<RemoteDataSource>>().ContainsKey("first"));
 	}
 
 	[Fact]
