@@ -46,9 +46,9 @@ public class FS : IFileTransfer
 
 	public async Task<bool> GetFileStreamAsync(IConnectionParams cp, string directory, string fileName, MemoryStream ms)
 	{
-		// OpenOrCreate creates an empty file when it is missing, so this returns true with nothing
-		// copied.
-		using (FileStream backupData = new FileStream(directory + '/' + fileName, FileMode.OpenOrCreate))
+		// A missing file returns false; nothing is created.
+		if (!File.Exists(directory + '/' + fileName)) return false;
+		using (FileStream backupData = new FileStream(directory + '/' + fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 		{
 			await backupData.CopyToAsync(ms);
 		}

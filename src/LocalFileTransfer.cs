@@ -46,7 +46,7 @@ namespace CALLATIA.DataTransfer
             // are appended at ms's current position and the position is not rewound.
             if (File.Exists(System.IO.Path.Combine(directory, fileName)))
             {
-                using (FileStream fs = File.Open(System.IO.Path.Combine(directory, fileName), FileMode.Open))
+                using (FileStream fs = File.Open(System.IO.Path.Combine(directory, fileName), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     await fs.CopyToAsync(ms);
                 }

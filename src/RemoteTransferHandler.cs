@@ -29,11 +29,12 @@ namespace CALLATIA.DataTransfer
                     Handler = new SFTP(cp);
                     break;
 
-                // None and Facebook assign nothing, so Handler keeps any client from an earlier
-                // call and that is returned; on a first call it stays null.
+                // None, Facebook and any other protocol have no client and give null; Handler keeps
+                // any client from an earlier call, which Dispose releases.
                 case DistributionMethod.None:
                 case DistributionMethod.Facebook:
-                    break;
+                default:
+                    return null;
             }
 
             return Handler;

@@ -30,6 +30,8 @@ public class LocalFileSystemTests
 
 		Assert.True(await new FS(_cp).GetFileStreamAsync(_cp, _dir, "a.txt", ms));
 		Assert.Equal("content", System.Text.Encoding.UTF8.GetString(ms.ToArray()));
+		Assert.False(await new FS(_cp).GetFileStreamAsync(_cp, _dir, "missing.txt", new MemoryStream()));
+		Assert.False(File.Exists(Path.Combine(_dir, "missing.txt")));
 	}
 
 	[Fact]
@@ -74,7 +76,8 @@ public class LocalFileSystemTests
 		var ms = new MemoryStream();
 
 		Assert.Equal(new[] { "a.txt" }, (await local.GetFileListingAsync(_dir)).Select(x => x.Name));
-		Assert.True(await local.GetFileStreamAsync(_cp, _dir, "a.txt", ms));
+		using (new FileStream(Path.Combine(_dir, "a.txt"), FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+			Assert.True(await local.GetFileStreamAsync(_cp, _dir, "a.txt", ms));
 		Assert.Equal("content", System.Text.Encoding.UTF8.GetString(ms.ToArray()));
 		Assert.False(await local.GetFileStreamAsync(_cp, _dir, "missing.txt", new MemoryStream()));
 		Assert.False(File.Exists(Path.Combine(_dir, "missing.txt")));
@@ -86,11 +89,13 @@ public class LocalFileSystemTests
 	[InlineData(DistributionMethod.SFTP, typeof(SFTP))]
 	[InlineData(DistributionMethod.SCP, typeof(SFTP))]
 	[InlineData(DistributionMethod.None, null)]
+	[InlineData(DistributionMethod.LocalFileSystem, null)]
 	public void FactoriesPickTheClientForTheProtocol(DistributionMethod proto, System.Type? expected)
 	{
 		var cp = new ConnectionParams { Proto = proto, Host = "127.0.0.1", Username = "u", Password = "p" };
 		using var transfer = new RemoteTransfer(cp);
 		using var handler = new RemoteTransferHandler();
+		handler.GetRemoteTransferHandler(new ConnectionParams { Proto = DistributionMethod.FTP, Host = "127.0.0.1" });
 
 		Assert.Equal(expected, RemoteFileTransfer.Create(cp)?.GetType());
 		Assert.Equal(expected, transfer.Handler?.GetType());
