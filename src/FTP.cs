@@ -133,18 +133,19 @@ namespace CALLATIA.DataTransfer
                 var localFileName = fileInfo?.FileLocationLocal ?? "";
                 if (copyDirection == CopyDirection.GET)
                 {
-                    foreach (var remoteFileName in fileInfo.FileLocationRemote.Split(','))
+                    var fileSuccess = true;
+                    // The remote files listed are written one after another into the one .tmp file.
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(localFileName + ".tmp"))!);
+                    using (var tmpFile = File.Create(localFileName + ".tmp"))
                     {
-                        var success = await Client.DownloadFileAsync(
-                            localFileName + ".tmp",
-                            remoteFileName,
-                            FtpLocalExists.Overwrite
-                        );
-                        copyTaskSuccess &= success == FtpStatus.Success;
+                        foreach (var remoteFileName in fileInfo.FileLocationRemote.Split(','))
+                        {
+                            fileSuccess &= await Client.DownloadAsync(tmpFile, remoteFileName);
+                        }
                     }
 
                     // We did not have error do the rename after .tmp
-                    if (copyTaskSuccess &&
+                    if (fileSuccess &&
                         fileInfo != null &&
                         File.Exists(localFileName + ".tmp")
                     )
@@ -159,7 +160,7 @@ namespace CALLATIA.DataTransfer
                     {
                         Log.Error(
                             "FTP copy task failed: Could not rename temporary local file {File}.tmp to final name copyTaskSuccess: {Success} FileName: {FileName}",
-                            localFileName, copyTaskSuccess, fileInfo?.FileLocationRemote);
+                            localFileName, fileSuccess, fileInfo?.FileLocationRemote);
                         copyTaskSuccess = false;
                     }
                 }

@@ -44,13 +44,28 @@ public class FtpTests
 	{
 		Seed(_name + "/in.csv", "remote");
 		string target = Path.Combine(_local, "out", "in.csv");
-		Directory.CreateDirectory(Path.GetDirectoryName(target)!);
 		var cp = TestServers.Ftp();
 		using var ftp = RemoteFileTransfer.Create(cp);
 
 		Assert.True(await ftp.TransferFileAsync(cp, CopyDirection.GET, "", TestServers.Files((target, "/" + _name + "/in.csv")), 0));
 		Assert.Equal("remote", File.ReadAllText(target));
 		Assert.False(File.Exists(target + ".tmp"));
+	}
+
+	[Fact]
+	public async Task GetsEachFileAfterAFailedOneAndJoinsTheRemoteFilesListed()
+	{
+		Seed(_name + "/head.csv", "h;");
+		Seed(_name + "/rows.csv", "r");
+		string joined = Path.Combine(_local, "joined.csv");
+		var cp = TestServers.Ftp();
+		using var ftp = RemoteFileTransfer.Create(cp);
+
+		Assert.False(await ftp.TransferFileAsync(cp, CopyDirection.GET, "", TestServers.Files(
+			(Path.Combine(_local, "missing.csv"), "/" + _name + "/missing.csv"),
+			(joined, "/" + _name + "/head.csv,/" + _name + "/rows.csv")), 0));
+		Assert.Equal("h;r", File.ReadAllText(joined));
+		Assert.False(File.Exists(joined + ".tmp"));
 	}
 
 	[Fact]
