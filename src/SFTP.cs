@@ -95,7 +95,7 @@ namespace CALLATIA.DataTransfer
             {
                 TryToConnectIfDisconnected();
                 Client.ChangeDirectory(dir);
-                var items = await Client.ListDirectoryAsync(dir);
+                var items = await Client.ListDirectoryAsync(".");
                 foreach (var item in items)
                 {
                     if (item.IsRegularFile)
@@ -197,10 +197,13 @@ namespace CALLATIA.DataTransfer
                 {
                     throw new Exception("ExecuteCommand::Create: BaseDir and targetDir not specified and no file name given for connetion to " + Host);
                 }
-                var dirs = commandInfo.ItemName.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                // A new name that is a path gives the target directory; a bare one stays in the item's.
+                var targetIsPath = commandInfo.ItemNameNew?.Contains('/') == true;
+                var dirs = (targetIsPath ? commandInfo.ItemNameNew : commandInfo.ItemName).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                 if (dirs.Length > 0)
                 {
                     commandInfo.TargetDir = dirs.Length == 1 ? "/" : "/" + string.Join("/", dirs.Take(dirs.Length - 1));;
+                    if (targetIsPath) commandInfo.ItemNameNew = dirs.Last();
                 }
             }
         }
@@ -287,7 +290,7 @@ namespace CALLATIA.DataTransfer
                     else
                     {
                         File.WriteAllBytes(localFilePath as string, fileContent);
-                        copyTaskSuccess = File.Exists(localFilePath as string);
+                        copyTaskSuccess &= File.Exists(localFilePath as string);
                     }
                     #endregion
                 }

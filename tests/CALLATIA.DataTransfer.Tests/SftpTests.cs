@@ -42,6 +42,9 @@ public class SftpTests
 		Directory.CreateDirectory(Path.GetDirectoryName(back)!);
 		Assert.True(await sftp.TransferFileAsync(cp, CopyDirection.GET, "", TestServers.Files((back, "a.txt")), 0));
 		Assert.Equal("payload", File.ReadAllText(back));
+		File.Delete(back);
+		Assert.False(await sftp.TransferFileAsync(cp, CopyDirection.GET, "", TestServers.Files((back + ".none", "missing.txt"), (back, "a.txt")), 0));
+		Assert.Equal("payload", File.ReadAllText(back));
 	}
 
 	[Fact]
@@ -53,6 +56,8 @@ public class SftpTests
 
 		Assert.True(await sftp.MoveFileAsync(_home + "/" + _name + ".txt", _name + "-renamed.txt"));
 		Assert.True(File.Exists(_home + "/" + _name + "-renamed.txt"));
+		Assert.True(await sftp.MoveFileAsync(_home + "/" + _name + "-renamed.txt", _home + "/" + _name + "/moved.txt"));
+		Assert.True(File.Exists(_home + "/" + _name + "/moved.txt"));
 	}
 
 	[Fact]
