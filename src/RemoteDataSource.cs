@@ -82,17 +82,16 @@ namespace CALLATIA.DataTransfer
         }
 
         /// <summary>
-        /// Splits "?a=1&amp;b=x%20y" into [(a,"1"), (b,"x y")]; pairs without exactly one non-empty
-        /// key and value, such as "a=" or "a=b=c", are dropped.
+        /// Splits "?a=1&amp;b=x+y&amp;t=YQ==" into [(a,"1"), (b,"x y"), (t,"YQ==")]; a value keeps any
+        /// further '=', and pairs without a non-empty key and value, such as "a=", are dropped.
         /// </summary>
         public static List<KeyValuePair<string, string>>? QueryStringToParams(string? queryString = null) {
             List<KeyValuePair<string, string>> @params = new List<KeyValuePair<string, string>>();
             foreach (string param in queryString?.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries) ?? Array.Empty<string>()) {
-                string[] keyValue = param.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
-                if (keyValue.Length == 2) {
-                    // UnescapeDataString does not turn '+' into a space, while ParamsToQueryString
-                    // writes spaces as '+'.
-                    @params.Add(new KeyValuePair<string, string>(Uri.UnescapeDataString(keyValue[0]), Uri.UnescapeDataString(keyValue[1])));
+                string[] keyValue = param.Split(new[] { '=' }, 2);
+                if (keyValue.Length == 2 && keyValue[0].Length > 0 && keyValue[1].Length > 0) {
+                    // '+' is read back as a space, as ParamsToQueryString writes spaces.
+                    @params.Add(new KeyValuePair<string, string>(Uri.UnescapeDataString(keyValue[0].Replace('+', ' ')), Uri.UnescapeDataString(keyValue[1].Replace('+', ' '))));
                 }
             }
             // Returns null rather than an empty list, so callers must handle null for an empty or

@@ -47,7 +47,7 @@ public class RemoteDataSourceTests
 	[Fact]
 	public void QueryStringsParseAndWriteBack()
 	{
-		Assert.Equal(new[] { Pair("a", "1"), Pair("b c", "x y") }, RemoteDataSource.QueryStringToParams("?a=1&b%20c=x%20y&d=&e=f=g"));
+		Assert.Equal(new[] { Pair("a", "1"), Pair("b c", "x y"), Pair("e", "f=g") }, RemoteDataSource.QueryStringToParams("?a=1&b%20c=x%20y&d=&e=f=g"));
 		Assert.Null(RemoteDataSource.QueryStringToParams(""));
 		Assert.Equal("q=a+b&k=x%26y", RemoteDataSource.ParamsToQueryString(new() { Pair("q", "a b"), Pair("k", "x&y") }));
 		Assert.Null(RemoteDataSource.ParamsToQueryString(new()));
