@@ -35,9 +35,7 @@ namespace CALLATIA.DataTransfer
                 // Register each configured source
                 foreach (var ds in dataSources)
                 {
-                    // The lookup result is discarded; TryAdd decides whether a duplicate key is
-                    // kept.
-                    registry.TryGet(ds.Key, out _);
+                    // TryAdd decides whether a duplicate key is kept.
                     registry.TryAdd(ds.Key, ds);
                 }
 

@@ -51,11 +51,9 @@ namespace CALLATIA.DataTransfer
                 // above.
                 IRemoteDataSourceRegistry<RemoteDataSource> dataSourcesRegistry = serviceCollectionScope.ServiceProvider.GetService<IRemoteDataSourceRegistry<RemoteDataSource>>() ?? new RemoteDataSourceRegistry<RemoteDataSource>(defaultDataSourceKey: (dataSourceConfigurationItems.FirstOrDefault(x => x.IsDefault) ?? dataSourceConfigurationItems.First())?.Key);
                 foreach (RemoteDataSourcesConfigurationItem dataSourceConfigurationItem in dataSourceConfigurationItems) {
-#pragma warning disable IDE0022
                     // Sets the item's Authentication property; the RemoteDataSource built from the
                     // item below carries the same authentication.
                     dataSourceConfigurationItem.GenerateRemoteDataSourceAuthentication();
-#pragma warning restore IDE0022
                     // The RemoteDataSource built from the item is stored, with its query strings
                     // parsed into DataAccessParams and UrlSubstitutionParams.
                     dataSourcesRegistry.TryAdd(dataSourceConfigurationItem.Key, new RemoteDataSource(dataSourceConfigurationItem));

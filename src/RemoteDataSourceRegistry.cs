@@ -147,9 +147,7 @@ namespace CALLATIA.DataTransfer
         {
             // A null key resolves in the same order as Get, but a missing entry returns false
             // instead of throwing.
-            bool result = _registry.TryGetValue(key ?? DefaultDataSourceKey ?? "", out RemoteDataSource? dataSourceItem);
-            registryItem = dataSourceItem;
-            return result;
+            return _registry.TryGetValue(key ?? DefaultDataSourceKey ?? "", out registryItem);
         }
 
         /// <summary>
@@ -208,9 +206,7 @@ namespace CALLATIA.DataTransfer
         /// <exception cref="Exception"/>
         public bool TryRemove(string key, out RemoteDataSource? registryItem)
         {
-            bool result = GetRegistryOrThrowIfNotConcurrentType().TryRemove(key, out RemoteDataSource? dataSource);
-            registryItem = dataSource;
-            return result;
+            return GetRegistryOrThrowIfNotConcurrentType().TryRemove(key, out registryItem);
         }
 
         /// <summary>

@@ -202,7 +202,7 @@ namespace CALLATIA.DataTransfer
                 var dirs = (targetIsPath ? commandInfo.ItemNameNew : commandInfo.ItemName).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                 if (dirs.Length > 0)
                 {
-                    commandInfo.TargetDir = dirs.Length == 1 ? "/" : "/" + string.Join("/", dirs.Take(dirs.Length - 1));;
+                    commandInfo.TargetDir = dirs.Length == 1 ? "/" : "/" + string.Join("/", dirs.Take(dirs.Length - 1));
                     if (targetIsPath) commandInfo.ItemNameNew = dirs.Last();
                 }
             }
@@ -275,10 +275,10 @@ namespace CALLATIA.DataTransfer
                     #endregion
 
                     #region remove existing local file, if any
-                    if (File.Exists(localFilePath as string))
+                    if (File.Exists(localFilePath))
                     {
                         Log.Debug("Deleting destination file: {1}", localFilePath);
-                        File.Delete(localFilePath as string);
+                        File.Delete(localFilePath);
                     }
                     #endregion
 
@@ -289,8 +289,8 @@ namespace CALLATIA.DataTransfer
                     }
                     else
                     {
-                        File.WriteAllBytes(localFilePath as string, fileContent);
-                        copyTaskSuccess &= File.Exists(localFilePath as string);
+                        File.WriteAllBytes(localFilePath, fileContent);
+                        copyTaskSuccess &= File.Exists(localFilePath);
                     }
                     #endregion
                 }
@@ -323,8 +323,7 @@ namespace CALLATIA.DataTransfer
             TryToConnectIfDisconnected();
             await Task.Yield();
 
-            var remoteFileName = fileName;
-            var fileSpec = Client.ListDirectory(directory)?.FirstOrDefault(x => x.Name.Equals(remoteFileName));
+            var fileSpec = Client.ListDirectory(directory)?.FirstOrDefault(x => x.Name.Equals(fileName));
             var fileContent = (fileSpec == null) ? Array.Empty<byte>() : Client.ReadAllBytes(fileSpec.FullName);
             ms?.Write(fileContent, 0, fileContent.Length);
             return fileContent.Any();
