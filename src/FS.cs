@@ -48,9 +48,9 @@ public class FS : IFileTransfer
 	{
 		// A missing file returns false; nothing is created.
 		if (!File.Exists(directory + '/' + fileName)) return false;
-		using (FileStream backupData = new FileStream(directory + '/' + fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+		using (FileStream fileStream = new FileStream(directory + '/' + fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 		{
-			await backupData.CopyToAsync(ms);
+			await fileStream.CopyToAsync(ms);
 		}
 		return true;
 	}

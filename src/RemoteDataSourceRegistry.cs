@@ -285,7 +285,7 @@ namespace CALLATIA.DataTransfer
         public RemoteDataSource AddOrUpdate(string key, Func<string, RemoteDataSource> addRegistryItemFactory, Func<string, RemoteDataSource, RemoteDataSource> updateRegistryItemFactory)
         {
             // Under contention either factory may run more than once for the same key.
-            return GetRegistryOrThrowIfNotConcurrentType().AddOrUpdate(key, (k) => addRegistryItemFactory(k), (k, dbc) => updateRegistryItemFactory(k, dbc));
+            return GetRegistryOrThrowIfNotConcurrentType().AddOrUpdate(key, (k) => addRegistryItemFactory(k), (k, existingItem) => updateRegistryItemFactory(k, existingItem));
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace CALLATIA.DataTransfer
         /// <exception cref="Exception"/>
         public RemoteDataSource AddOrUpdate(string key, RemoteDataSource addRegistryItem, Func<string, RemoteDataSource, RemoteDataSource> updateRegistryItemFactory)
         {
-            return GetRegistryOrThrowIfNotConcurrentType().AddOrUpdate(key, addRegistryItem, (k, dbc) => updateRegistryItemFactory(k, dbc));
+            return GetRegistryOrThrowIfNotConcurrentType().AddOrUpdate(key, addRegistryItem, (k, existingItem) => updateRegistryItemFactory(k, existingItem));
         }
 
         /// <summary>

@@ -40,17 +40,17 @@ namespace CALLATIA.DataTransfer
             );
             Client = new SftpClient(connInfo);
 
-            Client.ErrorOccurred += (sender, ex) =>
+            Client.ErrorOccurred += (sender, e) =>
             {
-                Log.Error(ex.Exception,
+                Log.Error(e.Exception,
                     "Error in {Class}::{Method}: {ExType}: {ExMesg}",
                     MethodBase.GetCurrentMethod()?.DeclaringType?.Name,
                     MethodBase.GetCurrentMethod()?.Name,
-                    ex.GetType().ToString(),
-                    ex.Exception.Message
+                    e.GetType().ToString(),
+                    e.Exception.Message
                 );
             };
-            Client.HostKeyReceived += (sender, ex) => { Log.Debug("Key received: {Fingerprint}", ex.FingerPrint); };
+            Client.HostKeyReceived += (sender, e) => { Log.Debug("Key received: {Fingerprint}", e.FingerPrint); };
 
         }
 
